@@ -124,6 +124,7 @@ public class Star_spawn : MonoBehaviour {
 				star[i].mag = float.Parse(sdata[8]);
 			}else{
 				Debug.Log("||||||| text data error |||||");
+				System.Array.Resize(ref star, i);//読めた星だけを残す
 				break;
 			}
 		}
@@ -336,7 +337,7 @@ public class Star_spawn : MonoBehaviour {
 	void DrawLine(Star[] star){
 
 		string data = star_line.text;
-		string[] textdata = data.Split ('\n');
+		string[] textdata = (data + "\n,0,0").Split ('\n');//最後の星座も引くための番兵行
 		string chart_plus = null;
 		int bunkatsu = 0;
 		int drop_num = 0;

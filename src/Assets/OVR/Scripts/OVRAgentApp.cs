@@ -286,7 +286,8 @@ public class OVRAgentChannel
 							OVRAgentDevice.sendDeviceInfo.cToken = 1;
 						}
 					}
-					sendRequest = OVRAgentDevice.sendDeviceInfo.cSequence != OVRAgentDevice.recvDeviceInfo.cSequence;
+					sendRequest = OVRAgentDevice.sendDeviceInfo.cSequence != OVRAgentDevice.recvDeviceInfo.cSequence || OVRAgentDevice.sendDeviceInfo.forceSend;
+					OVRAgentDevice.sendDeviceInfo.forceSend = false;
 				}
 			}
 

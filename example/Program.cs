@@ -116,12 +116,13 @@ public static class Example
 		}
 		else if( command == "hover" && words.Length == 2 )
 		{
-			if( GameObject.Find(words[1]) == null )
+			var		target = GameObject.Find(words[1]);
+			if( target == null )
 			{
 				Console.WriteLine("nothing at " + words[1]);
 				return	true;
 			}
-			_hovered = GameObject.Find(words[1]);
+			_hovered = target;
 			_hovered.SendMessage("OnMouseEnter");
 		}
 		else if( command == "leave" && words.Length == 1 )

@@ -59,7 +59,7 @@ namespace UnityEngine
 				return;
 			}
 			g.destroyed = true;
-			foreach( Transform child in g.transform.children.ToArray() )
+			foreach( Transform child in g.transform )
 			{
 				Destroy(child.gameObject);
 			}

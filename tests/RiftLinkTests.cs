@@ -231,7 +231,9 @@ public class RiftLinkTests : IDisposable
 			var plane = GameObject.Find("OVRAgentRenderer/RenderTexture" + eye.Item1).renderer;
 			var material = plane.material;
 			Assert.True(plane.enabled);
-			Assert.Same((chromatic ? lens.GetMaterial_CA(portrait) : lens.GetMaterial(portrait)).shader, material.shader);
+			var lensMaterial = chromatic ? lens.GetMaterial_CA(portrait) : lens.GetMaterial(portrait);
+			Assert.NotSame(lensMaterial, material);
+			Assert.Same(lensMaterial.shader, material.shader);
 			Assert.Equal(new Vector4(1, 0.22f, 0.24f, 0), material.GetVector("_HmdWarpParam"));
 			Assert.Same(capture.texture, material.mainTexture);
 			Assert.Equal((new Vector2(eye.Item2, 0), new Vector2(0.5f, 1)), (material.mainTextureOffset, material.mainTextureScale));

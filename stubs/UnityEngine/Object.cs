@@ -264,8 +264,9 @@ namespace UnityEngine
 			_Call(_Live(), "LateUpdate");
 			foreach( var camera in GameObject.scene.SelectMany(g => g.components).OfType<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToArray() )
 			{
-				_Call(camera.gameObject.components.OfType<MonoBehaviour>().ToArray(), "OnPreRender");
-				_Call(camera.gameObject.components.OfType<MonoBehaviour>().ToArray(), "OnPostRender");
+				var		behaviours = camera.gameObject.components.OfType<MonoBehaviour>().ToArray();
+				_Call(behaviours, "OnPreRender");
+				_Call(behaviours, "OnPostRender");
 			}
 		}
 

@@ -122,6 +122,10 @@ public static class Example
 				Console.WriteLine("nothing at " + words[1]);
 				return	true;
 			}
+			if( _hovered != null )
+			{
+				_hovered.SendMessage("OnMouseExit");	// the mouse leaves the last object first
+			}
 			_hovered = target;
 			_hovered.SendMessage("OnMouseEnter");
 		}

@@ -9,7 +9,7 @@ public class StarMapTests : IDisposable
 	public StarMapTests() { Example.BuildScene(); }
 	public void Dispose() { Host.Quit(); }
 
-	// a point of the sky at RA and Dec in degrees (StarLoad reads whole degrees of Dec)
+	// a point of the sky at RA and Dec in degrees
 	static Vector3 Sky(float ra, float dec)
 	{
 		ra *= Mathf.PI / 180;
@@ -37,9 +37,9 @@ public class StarMapTests : IDisposable
 	{
 		Host.Frame();
 		var betelgeuse = GameObject.Find("Ori/Betelgeuse").transform;
-		Near(Sky(5 * 15 + 55 * 0.25f + 10.31f / 240, 7), betelgeuse.position);
+		Near(Sky(5 * 15 + 55 * 0.25f + 10.31f / 240, 7 + 24 / 60f + 25.4f / 3600), betelgeuse.position);
 		Assert.Equal((10 - 0.45f) * 2, betelgeuse.lossyScale.x, 3);
-		Near(Sky(5 * 15 + 14 * 0.25f + 32.27f / 240, -8), GameObject.Find("Ori/Rigel").transform.position);
+		Near(Sky(5 * 15 + 14 * 0.25f + 32.27f / 240, -(8 + 12 / 60f + 5.9f / 3600)), GameObject.Find("Ori/Rigel").transform.position);
 		Assert.NotNull(GameObject.Find("Cas/8886"));	// no proper name
 		Near(Sky(5 * 15 + 30 * 0.25f, 5), GameObject.Find("Ori").transform.position);
 		Assert.Equal("オリオン座", GameObject.Find("Ori/Sphere").GetComponent<LineSwitch>().star_name);
@@ -67,8 +67,8 @@ public class StarMapTests : IDisposable
 			"bad line\n" +
 			"25336,5,25,7.86,1,6,20,58.9,1.64");
 		Host.Frame();
-		Near(Sky(5 * 15 + 55 * 0.25f + 10.31f / 240, 7), GameObject.Find("Ori/Betelgeuse").transform.position);
-		Near(Sky(5 * 15 + 14 * 0.25f + 32.27f / 240, -8), GameObject.Find("Ori/Rigel").transform.position);
+		Near(Sky(5 * 15 + 55 * 0.25f + 10.31f / 240, 7 + 24 / 60f + 25.4f / 3600), GameObject.Find("Ori/Betelgeuse").transform.position);
+		Near(Sky(5 * 15 + 14 * 0.25f + 32.27f / 240, -(8 + 12 / 60f + 5.9f / 3600)), GameObject.Find("Ori/Rigel").transform.position);
 		Assert.Null(GameObject.Find("Bellatrix"));
 		Assert.Null(GameObject.Find("0"));
 		Assert.Equal(new[] { "Betelgeuse", "Rigel", "Sphere" }, Children("Ori").Select(t => t.name).OrderBy(n => n));
@@ -83,9 +83,13 @@ public class StarMapTests : IDisposable
 		Assert.Equal("オリオン座", Example.text.GetComponent<GUIText>().text);
 		Assert.All(lines, r => Assert.True(r.enabled));
 		Assert.All(Children("Cas/Sphere"), t => Assert.False(t.gameObject.renderer.enabled));
+		Example.Command("hover Cas/Sphere");	// straight from one to the other
+		Assert.Equal("カシオペヤ座", Example.text.GetComponent<GUIText>().text);
+		Assert.All(lines, r => Assert.False(r.enabled));
+		Assert.All(Children("Cas/Sphere"), t => Assert.True(t.gameObject.renderer.enabled));
 		Example.Command("leave");
 		Assert.Equal(" ", Example.text.GetComponent<GUIText>().text);
-		Assert.All(lines, r => Assert.False(r.enabled));
+		Assert.All(Children("Cas/Sphere"), t => Assert.False(t.gameObject.renderer.enabled));
 	}
 
 	[Fact]

@@ -31,8 +31,8 @@ public class Star_spawn : MonoBehaviour {
 	private const int RA_H = 15;
 	private const float RA_M = 0.25f;
 	private const float RA_S = 0.004166667f;
-	private	const float DEC_M = 0f;
-	private const float DEC_S = 0f;
+	private	const float DEC_M = 0.01666667f;
+	private const float DEC_S = 0.0002777778f;
 
 	public TextAsset star_data;//星のデータ
 	public TextAsset other_star_a;

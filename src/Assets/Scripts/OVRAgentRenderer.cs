@@ -77,14 +77,14 @@ public class OVRAgentRenderer : MonoBehaviour
 	}
 
 	private void _PrepareRender(
-		OVRLensCorrection	lensCollection,
+		OVRLensCorrection	lensCorrection,
 		MeshRenderer		meshRenderer,
 		ref Material		meshMaterial,
 		float				offset )
 	{
 		if( capture != null &&
 			_cameraController != null &&
-			lensCollection != null &&
+			lensCorrection != null &&
 			meshRenderer != null )
 		{
 			Material	material = null;
@@ -92,11 +92,11 @@ public class OVRAgentRenderer : MonoBehaviour
 			{
 				if( _cameraController.Chromatic )
 				{
-					material = lensCollection.GetMaterial_CA(_cameraController.PortraitMode);
+					material = lensCorrection.GetMaterial_CA(_cameraController.PortraitMode);
 				}
 				else
 				{
-					material = lensCollection.GetMaterial(_cameraController.PortraitMode);
+					material = lensCorrection.GetMaterial(_cameraController.PortraitMode);
 				}
 			}
 			meshRenderer.enabled = (material!=null);

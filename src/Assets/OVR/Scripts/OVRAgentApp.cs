@@ -197,9 +197,9 @@ public class OVRAgentChannel
 				{
 					sensorReadCount = OVRAgentDevice.SensorIDMax;
 				}
-				int gamepadCountRead = _binaryReader.Read8();
+				int gamepadAxisCount = _binaryReader.Read8();
 				_binaryReader.Read8();
-				int gamepadReadCount = gamepadCountRead;
+				int gamepadReadCount = gamepadAxisCount;
 				if( OVRAgentDevice.GamepadAxisMax < gamepadReadCount )
 				{
 					gamepadReadCount = OVRAgentDevice.GamepadAxisMax;
@@ -208,7 +208,7 @@ public class OVRAgentChannel
 				{
 					recvDevice.gamepadAxis[i] = _binaryReader.ReadF();
 				}
-				for(int i = gamepadReadCount; i < gamepadCountRead; i++)
+				for(int i = gamepadReadCount; i < gamepadAxisCount; i++)
 				{
 					_binaryReader.ReadF();
 				}
@@ -520,7 +520,7 @@ public class OVRAgentCommon
 	public static GameObject FindGameObjectInChildren(Transform parentTransform, string name)
 	{
 		if( parentTransform != null && name != null )
-		{ foreach(Transform chileTransform in parentTransform) if( chileTransform.name == name ) return chileTransform.gameObject; }
+		{ foreach(Transform childTransform in parentTransform) if( childTransform.name == name ) return childTransform.gameObject; }
 		return null;
 	}
 

@@ -20,7 +20,7 @@ public class OVRAgentRenderer : MonoBehaviour
 	{
 		{
 			var		camera = gameObject.AddComponent<Camera>();
-			camera.depth = (float)System.Int32.MaxValue;
+			camera.depth = System.Int32.MaxValue;
 			camera.clearFlags = CameraClearFlags.Nothing;
 			camera.cullingMask = 1 << rendererLayer;
 			camera.projectionMatrix = Matrix4x4.identity;

@@ -190,7 +190,7 @@ public class OVRAgentChannel
 				_binaryReader.Read(ref recvDevice.screenVCenter);
 				_binaryReader.Read(ref recvDevice.distortionCoefficients);
 				_binaryReader.Read(ref recvDevice.displayLatencyScreenColor);
-				recvDevice.flags = (OVRAgentDevice.Flags)((UInt32)_binaryReader.Read32());
+				recvDevice.flags = (OVRAgentDevice.Flags)_binaryReader.Read32();
 				recvDevice.sensorCount = _binaryReader.Read8();
 				int sensorReadCount = _binaryReader.Read8();
 				if( OVRAgentDevice.SensorIDMax < sensorReadCount )
@@ -221,7 +221,7 @@ public class OVRAgentChannel
 					_binaryReader.Read(ref recvDevice.sensorInfos[i].acceleration);
 					_binaryReader.Read(ref recvDevice.sensorInfos[i].angularVelocity);
 					_binaryReader.Read(ref recvDevice.sensorInfos[i].magnetometer);
-					recvDevice.sensorInfos[i].sensorFlags = (OVRAgentDevice.SensorFlags)((UInt32)_binaryReader.Read32());
+					recvDevice.sensorInfos[i].sensorFlags = (OVRAgentDevice.SensorFlags)_binaryReader.Read32();
 				}
 				_binaryReader.CheckAvailable();
 			}

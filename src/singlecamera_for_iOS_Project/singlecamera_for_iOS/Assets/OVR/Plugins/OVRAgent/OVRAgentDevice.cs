@@ -271,8 +271,6 @@ public class OVRAgentDevice
 
     public static void ForceWaitRecvAtLeastOnce(int timeOutTime)
     {
-        int timePassed = 0;
-
         while(timeOutTime > 0) {
             lock(recvDeviceInfo) {
                 if (recvDeviceInfo.sToken != 0) {
@@ -283,7 +281,6 @@ public class OVRAgentDevice
             System.Threading.Thread.Sleep(10);
 
             timeOutTime -= 10;
-            timePassed += 10;
         }
     }
     

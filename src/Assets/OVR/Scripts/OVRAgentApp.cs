@@ -329,15 +329,15 @@ public class OVRAgentChannel
 				}
 				catch(SocketException e)
 				{
-					if( e.ErrorCode == 10061 )
+					if( e.ErrorCode == (int)SocketError.ConnectionRefused )
 					{
 						// ignore this error
 					}
-					else if( e.ErrorCode == 10035 )
+					else if( e.ErrorCode == (int)SocketError.WouldBlock )
 					{
 						// ignore this error
 					}
-					else if( e.ErrorCode == 10054 )
+					else if( e.ErrorCode == (int)SocketError.ConnectionReset )
 					{
 						closeRequest = true;
 					}
@@ -362,15 +362,15 @@ public class OVRAgentChannel
 					catch(SocketException e)
 					{
 						receiveLength = 0;
-						if( e.ErrorCode == 10061 )
+						if( e.ErrorCode == (int)SocketError.ConnectionRefused )
 						{
 							// ignore this error
 						}
-						else if( e.ErrorCode == 10035 )
+						else if( e.ErrorCode == (int)SocketError.WouldBlock )
 						{
 							// ignore this error
 						} 
-						else if( e.ErrorCode == 10054 )
+						else if( e.ErrorCode == (int)SocketError.ConnectionReset )
 						{
 							closeRequest = true;
 						}												

@@ -339,12 +339,10 @@ public class Star_spawn : MonoBehaviour {
 		string data = star_line.text;
 		string[] textdata = (data + "\n,0,0").Split ('\n');//最後の星座も引くための番兵行
 		string chart_plus = null;
-		int bunkatsu = 0;
 		int drop_num = 0;
 		int num = 0;
 		System.Collections.ArrayList list_a = new System.Collections.ArrayList ();
 		System.Collections.ArrayList list_b = new System.Collections.ArrayList ();
-		System.Collections.ArrayList list_drop = new System.Collections.ArrayList ();
 		
 		System.Collections.ArrayList drop_list = new System.Collections.ArrayList ();
 
@@ -424,8 +422,6 @@ public class Star_spawn : MonoBehaviour {
 						}
 						num = 0;
 						drop_list.Clear();
-
-						bunkatsu = bunkatsu + 1;
 					}
 
 					//aの保持

@@ -17,6 +17,10 @@ public class StarMapTests : IDisposable
 		return new Vector3(1000 * Mathf.Cos(dec) * Mathf.Cos(ra), 1000 * Mathf.Sin(dec), 1000 * Mathf.Cos(dec) * Mathf.Sin(ra));
 	}
 
+	// where Betelgeuse and Rigel stand, from their catalogue coordinates
+	static readonly Vector3 betelgeuseAt = Sky(5 * 15 + 55 * 0.25f + 10.31f / 240, 7 + 24 / 60f + 25.4f / 3600);
+	static readonly Vector3 rigelAt = Sky(5 * 15 + 14 * 0.25f + 32.27f / 240, -(8 + 12 / 60f + 5.9f / 3600));
+
 	static bool IsNear(Vector3 a, Vector3 b)
 	{
 		return Math.Abs(a.x - b.x) < 0.01 && Math.Abs(a.y - b.y) < 0.01 && Math.Abs(a.z - b.z) < 0.01;
@@ -37,9 +41,9 @@ public class StarMapTests : IDisposable
 	{
 		Host.Frame();
 		var betelgeuse = GameObject.Find("Ori/Betelgeuse").transform;
-		Near(Sky(5 * 15 + 55 * 0.25f + 10.31f / 240, 7 + 24 / 60f + 25.4f / 3600), betelgeuse.position);
+		Near(betelgeuseAt, betelgeuse.position);
 		Assert.Equal((10 - 0.45f) * 2, betelgeuse.lossyScale.x, 3);
-		Near(Sky(5 * 15 + 14 * 0.25f + 32.27f / 240, -(8 + 12 / 60f + 5.9f / 3600)), GameObject.Find("Ori/Rigel").transform.position);
+		Near(rigelAt, GameObject.Find("Ori/Rigel").transform.position);
 		Assert.NotNull(GameObject.Find("Cas/8886"));	// no proper name
 		Near(Sky(5 * 15 + 30 * 0.25f, 5), GameObject.Find("Ori").transform.position);
 		Assert.Equal("オリオン座", GameObject.Find("Ori/Sphere").GetComponent<LineSwitch>().star_name);
@@ -67,8 +71,8 @@ public class StarMapTests : IDisposable
 			"bad line\n" +
 			"25336,5,25,7.86,1,6,20,58.9,1.64");
 		Host.Frame();
-		Near(Sky(5 * 15 + 55 * 0.25f + 10.31f / 240, 7 + 24 / 60f + 25.4f / 3600), GameObject.Find("Ori/Betelgeuse").transform.position);
-		Near(Sky(5 * 15 + 14 * 0.25f + 32.27f / 240, -(8 + 12 / 60f + 5.9f / 3600)), GameObject.Find("Ori/Rigel").transform.position);
+		Near(betelgeuseAt, GameObject.Find("Ori/Betelgeuse").transform.position);
+		Near(rigelAt, GameObject.Find("Ori/Rigel").transform.position);
 		Assert.Null(GameObject.Find("Bellatrix"));
 		Assert.Null(GameObject.Find("0"));
 		Assert.Equal(new[] { "Betelgeuse", "Rigel", "Sphere" }, Children("Ori").Select(t => t.name).OrderBy(n => n));
